@@ -29,6 +29,7 @@ namespace UnityEngine
             }
             destroyQueue.Clear();
             coroutines.Clear();
+            behaviours.Clear();
             assets.Clear();
             scenes.Clear();
             sceneLoad = null;
@@ -45,11 +46,8 @@ namespace UnityEngine
         {
             if (asset is GameObject prefab)
             {
-                foreach (GameObject go in objects.Where(o => o.transform.IsUnder(prefab.transform)).ToList())
-                {
-                    go.asset = true;
-                    objects.Remove(go);
-                }
+                objects.RemoveAll(go => go.transform.IsUnder(prefab.transform));
+                behaviours.RemoveAll(b => b.transform.IsUnder(prefab.transform));
             }
             assets[path] = asset;
         }
@@ -102,11 +100,7 @@ namespace UnityEngine
             }
             foreach (Coroutine c in coroutines.ToList())
             {
-                if (c.owner.destroyed)
-                {
-                    coroutines.Remove(c);
-                }
-                else if (Time.time + 0.0001f >= c.wakeTime)
+                if (Time.time + 0.0001f >= c.wakeTime)
                 {
                     c.Step();
                 }
@@ -122,7 +116,6 @@ namespace UnityEngine
                 if (sceneLoad.allowSceneActivation)
                 {
                     sceneLoad.progress = 1f;
-                    sceneLoad.isDone = true;
                     SwitchScene(sceneLoad.sceneName);
                 }
             }
@@ -163,7 +156,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour b in list)
             {
-                if (b.destroyed || b.gameObject.asset || !b.gameObject.activeInHierarchy || b.awoken && !reenable)
+                if (b.destroyed || !b.gameObject.activeInHierarchy || b.awoken && !reenable)
                 {
                     continue;
                 }

@@ -159,7 +159,6 @@ namespace UnityEngine
     {
         internal string sceneName;
         public float progress { get; internal set; }
-        public bool isDone { get; internal set; }
         public bool allowSceneActivation = true;
     }
 
