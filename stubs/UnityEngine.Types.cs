@@ -185,9 +185,12 @@ namespace UnityEngine
             return max <= min ? min : random.Next(min, max);
         }
 
+        /// <summary>
+        /// min to max, both included.
+        /// </summary>
         public static float Range(float min, float max)
         {
-            return min + (float)random.NextDouble() * (max - min);
+            return min + (max - min) * random.Next(0, 16777217) / 16777216f;
         }
     }
 
