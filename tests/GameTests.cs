@@ -86,9 +86,10 @@ public class GameTests : System.IDisposable
     static Transform Place(string prefab, int cell)
     {
         Transform t = (Object.Instantiate(Resources.Load(prefab, typeof(Object)), Snake.transform) as GameObject).transform;
-        if (t.Find("skin") != null)
+        Transform skin = t.Find("skin");
+        if (skin != null)
         {
-            Object.Destroy(t.Find("skin").gameObject);
+            Object.Destroy(skin.gameObject);
             t.GetComponent<SpriteRenderer>().enabled = true;
         }
         t.localPosition = Snake.grids[cell].pos;
@@ -135,8 +136,7 @@ public class GameTests : System.IDisposable
         Transform logo = Object.FindObjectOfType<LogoUI>().transform;
         Image[] images = Enumerable.Range(0, 9).Select(i => logo.GetChild(i).GetComponent<Image>()).ToArray();
         Vector3[] start = images.Select(i => i.transform.position).ToArray();
-        int[][] groups = { new[] { 0, 1, 2 }, new[] { 3, 4, 5 }, new[] { 6, 7, 8 } };
-        System.Func<int, float> spread = g => System.Math.Abs(images[groups[g][2]].transform.position.x - images[groups[g][0]].transform.position.x);
+        System.Func<int, float> spread = g => System.Math.Abs(images[3 * g + 2].transform.position.x - images[3 * g].transform.position.x);
 
         Host.Execute("wait 0.5");
         Assert.All(images, i => Assert.Equal(1f, i.color.a));
