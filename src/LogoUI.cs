@@ -43,6 +43,8 @@ public class LogoUI : MonoBehaviour
         if (asyncOperation.progress >= 0.9f&&time>=2f)
         {
             ChangeScene();
+            // The merge starts once; its last move lets the scene in.
+            enabled = false;
         }
     }
     IEnumerator Shake()
@@ -58,6 +60,7 @@ public class LogoUI : MonoBehaviour
     }
     void ChangeScene()
     {
+        StopAllCoroutines();
         for (int i = 0; i < tweenerArr.Length; i++)
         {
             // Stops the shakes so they do not fight the move tweens.

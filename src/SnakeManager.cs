@@ -291,9 +291,8 @@ public class SnakeManager : MonoBehaviour
             }
             else
             {
-                // j starts one row above i and steps by whole rows. The limit grids.Length -
-                // gridColumn leaves the top grid row out of the check.
-                for (int j = i + gridColumn; j < grids.Length - gridColumn; j += gridColumn)
+                // j starts one row above i and steps by whole rows up to the top grid row.
+                for (int j = i + gridColumn; j < grids.Length; j += gridColumn)
                 {
                     if (grids[emptyGridsList[j]].filledInventory != null && grids[emptyGridsList[j]].filledInventory.CompareTag(tag_Block))
                     {
@@ -814,34 +813,23 @@ public class SnakeManager : MonoBehaviour
             curDir = Dir.Null;
         }
 
-        // Both the first and last body are checked against the side walls, because either can be
-        // the outermost cell of the block.
-        if (bodyList[0].transform.localPosition.x > boundaryRight - error && bodyList[0].transform.localPosition.x < boundaryRight + error)
+        // Every body is checked against the side walls, because any of them can be the outermost
+        // cell of the block.
+        for (sbyte i = 0; i < bodyList.Count; i++)
         {
-            if (curDir == Dir.Right)
+            if (bodyList[i].transform.localPosition.x > boundaryRight - error && bodyList[i].transform.localPosition.x < boundaryRight + error)
             {
-                curDir = Dir.Null;
+                if (curDir == Dir.Right)
+                {
+                    curDir = Dir.Null;
+                }
             }
-        }
-        else if (bodyList[0].transform.localPosition.x > boundaryLeft - error && bodyList[0].transform.localPosition.x < boundaryLeft + error)
-        {
-            if (curDir == Dir.Left)
+            else if (bodyList[i].transform.localPosition.x > boundaryLeft - error && bodyList[i].transform.localPosition.x < boundaryLeft + error)
             {
-                curDir = Dir.Null;
-            }
-        }
-        else if (bodyList[bodyList.Count - 1].transform.localPosition.x > boundaryRight - error && bodyList[bodyList.Count - 1].transform.localPosition.x < boundaryRight + error)
-        {
-            if (curDir == Dir.Right)
-            {
-                curDir = Dir.Null;
-            }
-        }
-        else if (bodyList[bodyList.Count - 1].transform.localPosition.x > boundaryLeft - error && bodyList[bodyList.Count - 1].transform.localPosition.x < boundaryLeft + error)
-        {
-            if (curDir == Dir.Left)
-            {
-                curDir = Dir.Null;
+                if (curDir == Dir.Left)
+                {
+                    curDir = Dir.Null;
+                }
             }
         }
 
@@ -877,9 +865,9 @@ public class SnakeManager : MonoBehaviour
                     }
                     if (rightBody != null)
                     {
-                        // There is no bounds check here. A body in column 9 would look at column 0
-                        // of the next row.
-                        if (grids[rightBody.IndexInGrids + 1].filledInventory == null)
+                        // A body in column 9 has no cell to its right in its row, so it does not
+                        // slide.
+                        if (rightBody.IndexInGrids % gridColumn < gridColumn - 1 && grids[rightBody.IndexInGrids + 1].filledInventory == null)
                         {
                             for (sbyte i = 0; i < bodyList.Count; i++)
                             {
@@ -912,7 +900,7 @@ public class SnakeManager : MonoBehaviour
                                 }
                             }
                         }
-                        if (grids[temp.IndexInGrids + 1].filledInventory == null)
+                        if (temp.IndexInGrids % gridColumn < gridColumn - 1 && grids[temp.IndexInGrids + 1].filledInventory == null)
                         {
                             for (sbyte i = 0; i < bodyList.Count; i++)
                             {
@@ -939,7 +927,7 @@ public class SnakeManager : MonoBehaviour
                     }
                     if (leftBody != null)
                     {
-                        if (grids[leftBody.IndexInGrids - 1].filledInventory == null)
+                        if (leftBody.IndexInGrids % gridColumn > 0 && grids[leftBody.IndexInGrids - 1].filledInventory == null)
                         {
                             for (sbyte i = 0; i < bodyList.Count; i++)
                             {
@@ -970,7 +958,7 @@ public class SnakeManager : MonoBehaviour
                                 }
                             }
                         }
-                        if (grids[temp.IndexInGrids - 1].filledInventory == null)
+                        if (temp.IndexInGrids % gridColumn > 0 && grids[temp.IndexInGrids - 1].filledInventory == null)
                         {
                             for (sbyte i = 0; i < bodyList.Count; i++)
                             {

@@ -429,6 +429,36 @@ public class GameTests : System.IDisposable
             Host.Execute(dir);
             Assert.Equal(cells, Cells);
         }
+
+        // A U whose middle bodies touch the wall, run into a block at 62, is stopped by the wall too.
+        Begin(() => Snake.bodyList.Count == 4 && BeanCell % 10 > 2, 62);
+        Host.Execute("right");
+        MoveHeadTo(51);
+        foreach (string dir in new[] { "left", "up", "right", "right" })
+        {
+            Host.Execute(dir);
+        }
+        Host.Execute("wait 0.55");
+        Assert.Equal(new[] { 61, 60, 50, 51 }, Cells);
+        Host.Execute("left");
+        Assert.Equal(new[] { 61, 60, 50, 51 }, Cells);
+
+        // A block of one or two bodies resting in the bottom-left corner stays there when pushed on
+        // against the wall.
+        foreach (int count in new[] { 1, 2 })
+        {
+            Begin(() => Snake.bodyList.Count == count && BeanCell % 10 > 2, 2);
+            MoveHeadTo(0);
+            Host.Execute("right");
+            Host.Execute("right");
+            Host.Execute("wait 0.55");
+            Host.Execute("left");
+            Host.Execute("left");
+            Assert.Equal(0, Cells.Last());
+            Body corner = Snake.bodyList.Last();
+            Until(() => Head == 190);
+            Assert.Same(corner.transform, Snake.grids[0].filledInventory);
+        }
     }
 
     [Fact]
