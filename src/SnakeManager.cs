@@ -61,10 +61,10 @@ public class SnakeManager : MonoBehaviour
     private const float boundaryUp = 7.2f;
     private const float boundaryLeft = -3.2f;
     private const float boundaryDown = -8f;
-    private Vector2 upMove = new Vector2(0, 0.8f);
-    private Vector2 downMove = new Vector2(0, -0.8f);
-    private Vector2 leftMove = new Vector2(-0.8f, 0);
-    private Vector2 rightMove = new Vector2(0.8f, 0);
+    private Vector2 upMove = new Vector2(0, gridSize);
+    private Vector2 downMove = new Vector2(0, -gridSize);
+    private Vector2 leftMove = new Vector2(-gridSize, 0);
+    private Vector2 rightMove = new Vector2(gridSize, 0);
 
     private const float moveTimeMax = 0.5f;
     public const float moveTimeMin = 0.1f;
@@ -239,11 +239,11 @@ public class SnakeManager : MonoBehaviour
     public int SelectSnakeType()
     {
         int group = 1;
-        if (ui.Score < 5000)
+        if (ui.Score < UI.spdScore_0)
             group = 1;
-        else if (ui.Score < 20000)
+        else if (ui.Score < UI.spdScore_2)
             group = 2;
-        else if (ui.Score < 40000)
+        else if (ui.Score < UI.spdScore_4)
             group = 3;
         else
             group = 4;
@@ -353,21 +353,21 @@ public class SnakeManager : MonoBehaviour
     /// </summary>
     public float GetCurMoveTime()
     {
-        if (ui.Score < 5000)
+        if (ui.Score < UI.spdScore_0)
             return moveTimeMax;
-        if (ui.Score < 10000)
+        if (ui.Score < UI.spdScore_1)
             return (moveTimeMax - 1f * moveTimeGap);
-        if (ui.Score < 20000)
+        if (ui.Score < UI.spdScore_2)
             return (moveTimeMax - 2f * moveTimeGap);
-        if (ui.Score < 30000)
+        if (ui.Score < UI.spdScore_3)
             return (moveTimeMax - 3f * moveTimeGap);
-        if (ui.Score < 40000)
+        if (ui.Score < UI.spdScore_4)
             return (moveTimeMax - 4f * moveTimeGap);
-        if (ui.Score < 50000)
+        if (ui.Score < UI.spdScore_5)
             return (moveTimeMax - 5f * moveTimeGap);
-        if (ui.Score < 65000)
+        if (ui.Score < UI.spdScore_6)
             return (moveTimeMax - 6f * moveTimeGap);
-        if (ui.Score < 150000)
+        if (ui.Score < UI.spdScore_7)
             return (moveTimeMax - 7f * moveTimeGap);
         return moveTimeMin;
     }
