@@ -98,28 +98,24 @@ public class SnakeManager : MonoBehaviour
         bodyObj = Resources.Load("Prefab/body", typeof(Object));
         scoreBeanObj = Resources.Load("Prefab/scoreBean", typeof(Object));
 
-        // num is an sbyte, and each array has 28 slots. A folder with more than 28 sprites would
+        // count is an sbyte, and each array has 28 slots. A folder with more than 28 sprites would
         // overrun the array.
-        sbyte num = 0;
+        sbyte count = 0;
         Skins = new Sprite[28];
         Blocks = new Sprite[28];
-        Sprite skin;
         Object[] skinRes = Resources.LoadAll("Texture/Skin", typeof(Sprite));
         foreach (Object item in skinRes)
         {
-            skin = (Sprite)item;
-            Skins[num] = skin;
-            num++;
+            Skins[count] = (Sprite)item;
+            count++;
         }
 
-        num = 0;
-        Sprite block;
+        count = 0;
         Object[] blockRes = Resources.LoadAll("Texture/Block", typeof(Sprite));
         foreach (Object item in blockRes)
         {
-            block = (Sprite)item;
-            Blocks[num] = block;
-            num++;
+            Blocks[count] = (Sprite)item;
+            count++;
         }
 
         eyeSprites = new Sprite[12];
@@ -136,21 +132,21 @@ public class SnakeManager : MonoBehaviour
         deathBlock = Resources.Load("Texture/灰色砖块", typeof(Sprite)) as Sprite;
 
         ui = FindObjectOfType<Canvas>().GetComponent<UI>();
-        deathFace = ui.transform.Find("deathFace").transform;
+        deathFace = ui.transform.Find("deathFace");
 
         // bornPos is the top-left corner (-3.2, 7.2). That is 23 steps of 0.8 above boundaryDown,
         // so it lies above the 19 grid rows.
         bornPos = new Vector2(boundaryLeft, boundaryUp);
-        int num2 = 0;
+        int gridIndex = 0;
         for (sbyte i = 0; i < gridRow - 1; i++)
             for (sbyte j = 0; j < gridColumn; j++)
             {
                 // Row i sits at boundaryDown + 0.8 * i and column j at boundaryLeft + 0.8 * j. For
                 // example, index 25 (row 2, column 5) maps to (-3.2 + 4.0, -8 + 1.6) = (0.8,
                 // -6.4).
-                grids[num2].pos = new Vector2(boundaryLeft + gridSize * j, boundaryDown + gridSize * i);
-                grids[num2].filledInventory = null;
-                num2++;
+                grids[gridIndex].pos = new Vector2(boundaryLeft + gridSize * j, boundaryDown + gridSize * i);
+                grids[gridIndex].filledInventory = null;
+                gridIndex++;
             }
 
         lineEffect = transform.Find("lineEffect");
@@ -214,11 +210,9 @@ public class SnakeManager : MonoBehaviour
         Sprite skinGroup = Skins[Random.Range(0, len)];
         Sprite blockGroup = Blocks[Random.Range(0, len)];
 
-        Transform _body;
-
         for (sbyte i = 0; i < bodyCount; i++)
         {
-            _body = (Instantiate(bodyObj, transform) as GameObject).transform;
+            Transform _body = (Instantiate(bodyObj, transform) as GameObject).transform;
             _body.localPosition = bornPos;
 
             Body b = _body.GetComponent<Body>();

@@ -84,7 +84,7 @@ public class UI : MonoBehaviour {
         dirBtnCross = transform.Find("dirBtnCross");
         // SnakeManager.instance must already be set here; the background is the parent of its
         // object.
-        forwardSprite = SnakeManager.instance.transform.GetComponent<SpriteRenderer>();
+        forwardSprite = SnakeManager.instance.GetComponent<SpriteRenderer>();
         bgSprite = forwardSprite.transform.parent.GetComponent<SpriteRenderer>();
 
         scoreSprite = transform.Find("score").GetComponent<Image>();
