@@ -11,7 +11,7 @@ public class DirPress : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 
     private float delay;
 
-    public DirPress.DirPointer dirPointer;
+    public DirPointer dirPointer;
 
     private bool isDown;
 
@@ -25,18 +25,18 @@ public class DirPress : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 
     private void Start()
     {
-        this.delay = 0.2f;
+        delay = 0.2f;
     }
 
     private void Update()
     {
         // First repeat comes 0.2 seconds after press, later ones every 0.1 seconds.
-        if (this.isDown && Time.time - this.lastIsDownTime > this.delay)
+        if (isDown && Time.time - lastIsDownTime > delay)
         {
-            this.keepDown = true;
-            if (this.delay != 0.1f)
+            keepDown = true;
+            if (delay != 0.1f)
             {
-                this.delay = 0.1f;
+                delay = 0.1f;
             }
             // Snake mode moves the snake; in block mode a move waits until blockMove is set.
             if (!SnakeManager.instance.switchBlock)
@@ -48,14 +48,14 @@ public class DirPress : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
                 SnakeManager.instance.BlockMove(this);
             }
             // Reset from now so the interval counts from the last step, not from the press.
-            this.lastIsDownTime = Time.time;
+            lastIsDownTime = Time.time;
         }
     }
 
     public void OnPointerDown(PointerEventData eventData)
     {
-        this.isDown = true;
-        this.lastIsDownTime = Time.time;
+        isDown = true;
+        lastIsDownTime = Time.time;
         if (!SnakeManager.instance.switchBlock)
         {
             SnakeManager.instance.SnakeMove(this);
@@ -68,9 +68,9 @@ public class DirPress : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
 
     public void OnPointerUp(PointerEventData eventData)
     {
-        this.isDown = false;
-        this.keepDown = false;
-        this.delay = 0.2f;
+        isDown = false;
+        keepDown = false;
+        delay = 0.2f;
     }
 
     /// <summary>
@@ -78,22 +78,22 @@ public class DirPress : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, I
     /// </summary>
     public void OnPointerExit(PointerEventData eventData)
     {
-        this.isDown = false;
-        this.keepDown = false;
-        this.delay = 0.2f;
+        isDown = false;
+        keepDown = false;
+        delay = 0.2f;
     }
 
     public SnakeManager.Dir GetDir()
     {
-        switch (this.dirPointer)
+        switch (dirPointer)
         {
-            case DirPress.DirPointer.Up:
+            case DirPointer.Up:
                 return SnakeManager.Dir.Up;
-            case DirPress.DirPointer.Down:
+            case DirPointer.Down:
                 return SnakeManager.Dir.Down;
-            case DirPress.DirPointer.Left:
+            case DirPointer.Left:
                 return SnakeManager.Dir.Left;
-            case DirPress.DirPointer.Right:
+            case DirPointer.Right:
                 return SnakeManager.Dir.Right;
             default:
                 return SnakeManager.Dir.Null;
